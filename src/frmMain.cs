@@ -1130,7 +1130,7 @@ namespace Admitto_Config
                                     {
                                         // es ist ein ADMITTO mit CDC-Steuerkanal
                                         DefInstance.cboProductId.Items.Insert(NextIndex, StrDup(checked(4 - Hex((int)VALNEMEX_PRODUCT_ID_TYP.PID_CDC).Length), "0") + Hex((int)VALNEMEX_PRODUCT_ID_TYP.PID_CDC) + "-CDC-ADMITTO");
-                                        _ = lstResults.Items.Add("Es wurde ein ADMITTO mit HID-Steuerkanal gefunden:");
+                                        _ = lstResults.Items.Add("Es wurde ein ADMITTO mit CDC-Steuerkanal gefunden:");
                                     }
                                     else if (MyHID.DeviceAttributes.ProductID == (int)VALNEMEX_PRODUCT_ID_TYP.PID_CDC_ONLY)
                                     {
@@ -1338,7 +1338,7 @@ namespace Admitto_Config
 
 
                         // Conf-Mode - HID-Mode oder CDC-Mode
-                        if (checked((byte)cboOpMode.SelectedIndex) == 0)
+                        if (checked((byte)cboOpMode.SelectedIndex) == 1)
                             folg16bit[1] = 0x1; // HID-Mode
                         else
                         {
