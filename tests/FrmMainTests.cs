@@ -69,8 +69,9 @@ namespace Admitto_Config.Tests
             Start();
 
             Assert.Equal("valnemex - Admitto-Konfigurator BRIVAVEL 28.06.2021", form.Text);
-            Assert.Equal(new[] { 5, 4, 2, 5, 3, 2, 2, 2 }, new[] { form.cboBaudrate, form.cboDatabits, form.cboStopbits, form.cboParity, form.cboSprache, form.cboOpMode, form.cboBootloader, form.cboIfType }.Select(c => c.Items.Count));
-            Assert.Equal(new[] { "9600", "8 Datenbits", "1 Stopbit", "No Parity", "de", "CDC-Mode", "Bootloader inaktiv", "Hupe deaktiviert" }, new[] { form.cboBaudrate, form.cboDatabits, form.cboStopbits, form.cboParity, form.cboSprache, form.cboOpMode, form.cboBootloader, form.cboIfType }.Select(c => c.Text));
+            var lists = new[] { form.cboBaudrate, form.cboDatabits, form.cboStopbits, form.cboParity, form.cboSprache, form.cboOpMode, form.cboBootloader, form.cboIfType };
+            Assert.Equal(new[] { 5, 4, 2, 5, 3, 2, 2, 2 }, lists.Select(c => c.Items.Count));
+            Assert.Equal(new[] { "9600", "8 Datenbits", "1 Stopbit", "No Parity", "de", "CDC-Mode", "Bootloader inaktiv", "Hupe deaktiviert" }, lists.Select(c => c.Text));
             Assert.Equal("16D0", form.txtVendorID.Text);
             Assert.False(form.cmdOnce.Visible);
         }
@@ -120,8 +121,7 @@ namespace Admitto_Config.Tests
             form.cmdOnce.PerformClick();
 
             Assert.Equal("00 03 04 1E 01 02 00 00 00", Log().Last());
-            string[] results = Results();
-            Assert.Equal(new[] { " 03", " 04", " 1E", " 01", " 02", " 00", " 00", " 00" }, results.SkipWhile(r => r != "Output Report Data:").Skip(1));
+            Assert.Equal(new[] { " 03", " 04", " 1E", " 01", " 02", " 00", " 00", " 00" }, Results().SkipWhile(r => r != "Output Report Data:").Skip(1));
         }
 
         [Theory]
