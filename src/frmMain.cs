@@ -1047,17 +1047,8 @@ namespace Admitto_Config
                             _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
                         if (WriteHandle != 0)
                             _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
+                        HIDHandle = ReadHandle = WriteHandle = 0;
                         frmMy.MyDeviceDetected = false;
-                    }
-
-                    else
-                    {
-                        if (HIDHandle != 0)
-                            _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
-                        if (ReadHandle != 0)
-                            _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
-                        if (WriteHandle != 0)
-                            _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
                     }
                 }
 
@@ -1089,6 +1080,13 @@ namespace Admitto_Config
                 string GUIDString;
                 var HidGuid = Guid.Empty;
                 bool MyDeviceFound = false;
+                if (HIDHandle != 0)
+                    _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
+                if (ReadHandle != 0)
+                    _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
+                if (WriteHandle != 0)
+                    _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
+                HIDHandle = ReadHandle = WriteHandle = 0;
                 MyDeviceDetected = false;
                 Security.lpSecurityDescriptor = 0;
                 Security.bInheritHandle = -1;

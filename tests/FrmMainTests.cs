@@ -157,6 +157,19 @@ namespace Admitto_Config.Tests
         }
 
         [Fact]
+        public void DeviceChange_RemovalOfAnotherDeviceLeavesTheAdmittoReadyToSend()
+        {
+            Start(OtherVendor, Admitto);
+            form.cmdFindDevice.PerformClick();
+
+            DeviceChange(0x8004, OtherVendor.Split(' ')[0]);
+            form.cmdOnce.PerformClick();
+
+            Assert.Equal("00 00 00 03 00 00 00 00 00", Log().Last());
+            Assert.DoesNotContain("Fehler beim Übertragen der Parameter an den ADMITTO.", Results());
+        }
+
+        [Fact]
         public void VendorIdChange_StopsTheNotificationsAndSearchesAgainBeforeSending()
         {
             Start(Admitto);
