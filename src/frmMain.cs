@@ -1057,8 +1057,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1215,8 +1214,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
 
@@ -1251,8 +1249,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1267,8 +1264,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception err = ex;
-                HandleException((string)Name, err);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1290,8 +1286,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var err = ex;
-                HandleException((string)Name, err);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1308,8 +1303,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1482,8 +1476,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1499,8 +1492,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1517,8 +1509,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1536,8 +1527,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1585,8 +1575,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                frmMain.HandleException((string)Name, ex1);
+                frmMain.HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1603,8 +1592,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var err = ex;
-                HandleException((string)Name, err);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1664,8 +1652,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1696,8 +1683,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var err = ex;
-                frmMain.HandleException((string)Name, err);
+                frmMain.HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1725,8 +1711,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1742,8 +1727,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1763,8 +1747,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1781,8 +1764,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1800,8 +1782,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                frmMain.HandleException((string)Name, ex1);
+                frmMain.HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1816,8 +1797,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception err = ex;
-                HandleException((string)Name, err);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1831,8 +1811,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception err = ex;
-                HandleException((string)Name, err);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
@@ -1852,8 +1831,7 @@ namespace Admitto_Config
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                HandleException((string)Name, e);
+                HandleException(Name, ex);
                 ProjectData.ClearProjectError();
             }
         }
