@@ -1076,7 +1076,6 @@ namespace Admitto_Config
             try
             {
 
-                string GUIDString;
                 var HidGuid = Guid.Empty;
                 bool MyDeviceFound = false;
                 if (HIDHandle != 0)
@@ -1093,7 +1092,6 @@ namespace Admitto_Config
                 lstResults.Items.Clear();
                 GetVendorAndProductIDsFromTextBoxes(ref myVendorID, ref myProductID);
                 HidD_GetHidGuid(ref HidGuid);
-                GUIDString = HidGuid.ToString();
 
                 MyDeviceFound = MyDeviceManagement.FindDeviceFromGuid(HidGuid, ref DevicePathName);
 
@@ -1324,7 +1322,7 @@ namespace Admitto_Config
                 {
                     if (MyHID.Capabilities.OutputReportByteLength > 0)
                     {
-                        folg16bit = new byte[checked(MyHID.Capabilities.OutputReportByteLength - 1 + 1)];
+                        folg16bit = new byte[MyHID.Capabilities.OutputReportByteLength];
                         // Einige Feldpositionen vorbesetzen
                         folg16bit[0] = 0;
 
@@ -1450,7 +1448,7 @@ namespace Admitto_Config
                     Result1 = false;
                     if (MyHID.Capabilities.InputReportByteLength > 0)
                     {
-                        bytInLenth = new byte[checked(MyHID.Capabilities.InputReportByteLength - 1 + 1)];
+                        bytInLenth = new byte[MyHID.Capabilities.InputReportByteLength];
 
                         ScrollToBottomOfListBox();
 
@@ -1586,7 +1584,7 @@ namespace Admitto_Config
             {
                 myVendorID = checked((short)Math.Round(Val("&H" + txtVendorID.Text)));
                 // ProductID wird bei der Suche nicht verwendet.
-                myProductID = checked((short)Math.Round(Val("&H" + Conversions.ToString(0))));
+                myProductID = 0;
             }
 
             catch (Exception ex)
