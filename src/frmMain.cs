@@ -1312,9 +1312,9 @@ namespace Admitto_Config
             try
             {
                 // Exchanges Input and Output reports with the device connected to ReadHandle and WriteHandle.
-                string ChkeinGefunden;
+                string ByteValue;
                 int iOut;
-                byte[] bytInLenth, folg16bit;
+                byte[] InputReportBuffer, OutputReportBuffer;
                 byte LowByte;
                 bool Result1 = false;
                 if (!(ReadHandle == -1) & !(WriteHandle == -1))
@@ -1322,17 +1322,17 @@ namespace Admitto_Config
                 {
                     if (MyHID.Capabilities.OutputReportByteLength > 0)
                     {
-                        folg16bit = new byte[MyHID.Capabilities.OutputReportByteLength];
+                        OutputReportBuffer = new byte[MyHID.Capabilities.OutputReportByteLength];
                         // Einige Feldpositionen vorbesetzen
-                        folg16bit[0] = 0;
+                        OutputReportBuffer[0] = 0;
 
 
                         // Conf-Mode - HID-Mode oder CDC-Mode
                         if (checked((byte)cboOpMode.SelectedIndex) == 1)
-                            folg16bit[1] = 0x1; // HID-Mode
+                            OutputReportBuffer[1] = 0x1; // HID-Mode
                         else
                         {
-                            folg16bit[1] = 0x0; // CDC-Mode
+                            OutputReportBuffer[1] = 0x0; // CDC-Mode
                         }
 
                         if (checked((byte)cboBootloader.SelectedIndex) == 0)
@@ -1342,15 +1342,15 @@ namespace Admitto_Config
                             LowByte = 0x02; // Bootloader aktiv
                         }
 
-                        folg16bit[1] = checked((byte)unchecked(folg16bit[1] + LowByte));
+                        OutputReportBuffer[1] = checked((byte)unchecked(OutputReportBuffer[1] + LowByte));
 
 
 
                         //HID-Parameter
-                        folg16bit[2] = checked((byte)cboBaudrate.SelectedIndex);
+                        OutputReportBuffer[2] = checked((byte)cboBaudrate.SelectedIndex);
 
                         // Number of data bits, Number of stop bits, partity settings and interface byte
-                        folg16bit[3] = checked((byte)cboDatabits.SelectedIndex);
+                        OutputReportBuffer[3] = checked((byte)cboDatabits.SelectedIndex);
 
                         if (checked((byte)cboStopbits.SelectedIndex) == 0)
                             LowByte = 0x00; // 1 Stop bit
@@ -1359,7 +1359,7 @@ namespace Admitto_Config
                             LowByte = 0x04;  // 2 Stop bit
                         }
 
-                        folg16bit[3] = checked((byte)unchecked(folg16bit[3] + LowByte));
+                        OutputReportBuffer[3] = checked((byte)unchecked(OutputReportBuffer[3] + LowByte));
 
 
 
@@ -1377,7 +1377,7 @@ namespace Admitto_Config
                             LowByte = 0x38; //Space parity, one stop bit - 8S1
                         }
 
-                        folg16bit[3] = checked((byte)unchecked(folg16bit[3] + LowByte));
+                        OutputReportBuffer[3] = checked((byte)unchecked(OutputReportBuffer[3] + LowByte));
 
 
                         // Hupe
@@ -1388,23 +1388,23 @@ namespace Admitto_Config
                             LowByte = 0x01;
                         }
 
-                        folg16bit[4] = LowByte;
+                        OutputReportBuffer[4] = LowByte;
 
 
                         // Sprachauswahl
                         LowByte = checked((byte)cboSprache.SelectedIndex);
-                        folg16bit[5] = LowByte;
+                        OutputReportBuffer[5] = LowByte;
 
 
-                        folg16bit[6] = 0;
-                        folg16bit[7] = 0;
-                        folg16bit[8] = 0;
+                        OutputReportBuffer[6] = 0;
+                        OutputReportBuffer[7] = 0;
+                        OutputReportBuffer[8] = 0;
 
 
 
                         var MyDevice = new Hid.OutputReportViaControlTransfer();    //The object MyDevice is used to access the Hid.OutputReportViaControlTransfer class.
 
-                        Result1 = MyDevice.Write(folg16bit, WriteHandle);
+                        Result1 = MyDevice.Write(OutputReportBuffer, WriteHandle);
 
                         if (Result1)
                         {
@@ -1414,15 +1414,15 @@ namespace Admitto_Config
                             iOut = 1;
                             do
                             {
-                                if (Len(Hex(folg16bit[iOut])) < 2)
-                                    ChkeinGefunden = "0" + Hex(folg16bit[iOut]);
+                                if (Len(Hex(OutputReportBuffer[iOut])) < 2)
+                                    ByteValue = "0" + Hex(OutputReportBuffer[iOut]);
                                 else
                                 {
-                                    ChkeinGefunden = Hex(folg16bit[iOut]);
+                                    ByteValue = Hex(OutputReportBuffer[iOut]);
                                 }
 
-                                _ = lstResults.Items.Add(" " + ChkeinGefunden); // die Bytes des OutputReports
-                                                                                // im Hex-Format auflisten
+                                _ = lstResults.Items.Add(" " + ByteValue); // die Bytes des OutputReports
+                                                                           // im Hex-Format auflisten
 
 
                                 iOut = checked(iOut + 1);
@@ -1448,7 +1448,7 @@ namespace Admitto_Config
                     Result1 = false;
                     if (MyHID.Capabilities.InputReportByteLength > 0)
                     {
-                        bytInLenth = new byte[MyHID.Capabilities.InputReportByteLength];
+                        InputReportBuffer = new byte[MyHID.Capabilities.InputReportByteLength];
 
                         ScrollToBottomOfListBox();
 
@@ -1532,7 +1532,7 @@ namespace Admitto_Config
         private void GetInputReportData(IAsyncResult ar)
         {
             // Retrieves the Input report that was read.
-            string ChkwerGefunden;
+            string ByteValue;
             int j;
             byte[] ReadBuffer;
             bool success = default;
@@ -1551,13 +1551,13 @@ namespace Admitto_Config
                     for (j = 1; j <= UB; j = checked(j + 1))
                     {
                         if (Len(Hex(ReadBuffer[j])) < 2)
-                            ChkwerGefunden = "0" + Hex(ReadBuffer[j]);
+                            ByteValue = "0" + Hex(ReadBuffer[j]);
                         else
                         {
-                            ChkwerGefunden = Hex(ReadBuffer[j]);
+                            ByteValue = Hex(ReadBuffer[j]);
                         }
 
-                        MyMarshalToForm("AddItemToListBox", " " + ChkwerGefunden);
+                        MyMarshalToForm("AddItemToListBox", " " + ByteValue);
                     }
                 }
 
