@@ -1040,14 +1040,7 @@ namespace Admitto_Config
 
                         DefInstance.cmdOnce.Hide();
                         DefInstance.cboProductId.Items.Clear();
-                        if (HIDHandle != 0)
-                            _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
-                        if (ReadHandle != 0)
-
-                            _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
-                        if (WriteHandle != 0)
-                            _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
-                        HIDHandle = ReadHandle = WriteHandle = 0;
+                        CloseHandles();
                         frmMy.MyDeviceDetected = false;
                     }
                 }
@@ -1078,13 +1071,7 @@ namespace Admitto_Config
 
                 var HidGuid = Guid.Empty;
                 bool MyDeviceFound = false;
-                if (HIDHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
-                if (ReadHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
-                if (WriteHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
-                HIDHandle = ReadHandle = WriteHandle = 0;
+                CloseHandles();
                 MyDeviceDetected = false;
                 Security.lpSecurityDescriptor = 0;
                 Security.bInheritHandle = -1;
@@ -1729,16 +1716,22 @@ namespace Admitto_Config
                 ProjectData.ClearProjectError();
             }
         }
+        private void CloseHandles()
+        {
+            // schließt die Handles der letzten Suche und setzt sie auf 0
+            if (HIDHandle != 0)
+                _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
+            if (ReadHandle != 0)
+                _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
+            if (WriteHandle != 0)
+                _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
+            HIDHandle = ReadHandle = WriteHandle = 0;
+        }
         private void Shutdown()
         {
             try
             {
-                if (HIDHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(HIDHandle);
-                if (ReadHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(ReadHandle);
-                if (WriteHandle != 0)
-                    _ = FileIOApiDeclarations.CloseHandle(WriteHandle);
+                CloseHandles();
                 MyDeviceManagement.StopReceivingDeviceNotifications(DeviceNotificationHandle);
             }
 
